@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using Facebook.Unity;
 using LitJson;
 using Branevia.Utilities;
-using com.branevia.retroracers.model.item.favorites;
-using com.branevia.retroracers.model.item.game.track;
-using com.branevia.retroracers.model.item.user;
 
 public class FacebookManager
 {
