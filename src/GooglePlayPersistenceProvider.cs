@@ -10,11 +10,15 @@ using UnityEngine;
 public class GooglePlayPersistenceProvider : IUserProfilePersistenceProvider {
 	private const string SAVE_FILENAME = "horizon_save";
 
+	private UserProfile m_storedProfile;
+
     #region IUserProfilePersistenceProvider
 
     UserProfile IUserProfilePersistenceProvider.Load(Action<UserProfile> p_profileLoadedCallback)
     {
-        // Always returns null and never calls the given callback.
+        // Returns null: the profile is answered through the callback once the save is read.
+        OnProfileLoaded = p_profileLoadedCallback;
+        OpenSavedGame(OnSavedGameOpened);
         return null;
     }
 
@@ -22,6 +26,18 @@ public class GooglePlayPersistenceProvider : IUserProfilePersistenceProvider {
 	public Action<UserProfile> OnProfileStored { get; set; }
     
     public void Save(UserProfile p_profile, Action<UserProfile> p_profileStoredCallback) {
+        OnProfileStored = p_profileStoredCallback;
+        // The cloud copy is the sync point: what it stores carries its revision as the last sync.
+        UserProfile storedProfile = new UserProfile(p_profile) { LastSyncRevisionNumber = p_profile.RevisionNumber };
+        OpenSavedGame((p_status, p_game) => {
+            if (p_status != SavedGameRequestStatus.Success) {
+                Debug.Log("[GooglePlayPersistenceProvider] Error opening save game: " + p_status);
+                OnProfileStored.SafeCall(null);
+                return;
+            }
+            m_storedProfile = storedProfile;
+            SaveGame(p_game, UserProfile.Serialize(storedProfile), TimeSpan.FromSeconds(storedProfile.TotalRaceTime));
+        });
     }
 
     public void ResetData() {
@@ -46,7 +62,7 @@ public class GooglePlayPersistenceProvider : IUserProfilePersistenceProvider {
     {
     }
 
-    private void OpenSavedGame() {
+    private void OpenSavedGame(Action<SavedGameRequestStatus, ISavedGameMetadata> p_onOpened) {
 		Debug.Log("[GooglePlayPersistenceProvider] Opening save game...");
 
 		ISavedGameClient savedGameClient = PlayGamesPlatform.Instance.SavedGame;
@@ -55,7 +71,7 @@ public class GooglePlayPersistenceProvider : IUserProfilePersistenceProvider {
 		savedGameClient.OpenWithAutomaticConflictResolution(SAVE_FILENAME,
 		                                                    DataSource.ReadCacheOrNetwork,
 		                                                    ConflictResolutionStrategy.UseLongestPlaytime,
-		                                                    OnSavedGameOpened);
+		                                                    p_onOpened);
 	}
 
 	private void OnSavedGameOpened(SavedGameRequestStatus p_status, ISavedGameMetadata p_game) {
@@ -80,8 +96,9 @@ public class GooglePlayPersistenceProvider : IUserProfilePersistenceProvider {
         if (status == SavedGameRequestStatus.Success)
         {
             Debug.Log("[GooglePlayPersistenceProvider] Game data successfully loaded.");
-            // Only this success path deserializes; every failure passes null to OnProfileLoaded.
-            UserProfile profile = UserProfile.Deserialize(data);
+            // Only this success path deserializes; every failure, and a save that holds no data
+            // yet, passes null to OnProfileLoaded.
+            UserProfile profile = data.Length > 0 ? UserProfile.Deserialize(data) : null;
             OnProfileLoaded.SafeCall(profile);
         }
         else
@@ -110,9 +127,11 @@ public class GooglePlayPersistenceProvider : IUserProfilePersistenceProvider {
 	private void OnSavedGameWritten(SavedGameRequestStatus p_status, ISavedGameMetadata p_game) {
 		if (p_status == SavedGameRequestStatus.Success) {
 			Debug.Log("[GooglePlayPersistenceProvider] Game successfully saved.");
+			OnProfileStored.SafeCall(m_storedProfile);
 		}
 		else {
 			Debug.Log("[GooglePlayPersistenceProvider] ");
+			OnProfileStored.SafeCall(null);
 		}
 	}
 }

@@ -34,6 +34,11 @@ public class UserProfilePersistenceManager {
         Conflicted
     }
 
+    public UserProfilePersistenceManager(IUserProfilePersistenceProvider p_localProvider, IUserProfilePersistenceProvider p_remoteProvider) {
+        m_localProvider = p_localProvider;
+        m_remoteProvider = p_remoteProvider;
+    }
+
 	#region Save profile
     public void SaveProfile(UserProfile p_profile, Action<UserProfile> p_profileStoredCallback) {
         // Callbacks build up until DispatchProfileSaved calls them all once and clears them.
@@ -80,6 +85,7 @@ public class UserProfilePersistenceManager {
                         // The merge is saved locally before remote; if the local save fails, the
                         // merged profile is still pushed to remote.
                         m_localProvider.Save(mergedProfile, (savedLocalProfile) => { 
+                            m_saveCache.LocalProfile = mergedProfile;
                             if (savedLocalProfile != null)
                                 m_remoteProvider.Save(savedLocalProfile, SPOnRemoteProfileSaved);
                             else
@@ -210,7 +216,7 @@ public class UserProfilePersistenceManager {
     private void LPOnRemoteProfileUpdated(UserProfile p_remoteProfile) {
         if (p_remoteProfile != null) {
             if (m_loadCache.LocalProfile != null) {
-                UpdateLocalProfile(m_loadCache.LocalProfile, p_remoteProfile, DispatchProfileLoaded);
+                UpdateLocalProfile(m_loadCache.WorkingProfile, p_remoteProfile, DispatchProfileLoaded);
             } else {
                 Debug.Log("[UserProfilePersistenceManager] Updated remote profile received, but cached local profile is missing. Caching remote profile and loading local profile again.");
                 m_localProvider.Load(LPOnLocalProfileLoadedForUpdate);
@@ -248,17 +254,18 @@ public class UserProfilePersistenceManager {
         }
     }
 	/// <summary>
-	/// Equal sync numbers mean local has no sync since remote, so remote wins. Local sync equal to
-	/// remote revision means remote is unchanged since the last sync, so local wins. Example: local
-	/// sync 4 and remote rev 4 give LocalAhead. Anything else is a merge.
+	/// Local sync equal to remote revision means remote is unchanged since the last sync, so local
+	/// wins; it is checked first, as after any sync both hold the same sync number. Otherwise equal
+	/// sync numbers mean remote moved on alone, so remote wins. Example: local sync 4 and remote
+	/// rev 4 give LocalAhead. Anything else is a merge.
 	/// </summary>
 	private ConflictStatus GetConflictStatus(UserProfile p_localProfile, UserProfile p_remoteProfile) {	
-		if (p_localProfile.LastSyncRevisionNumber == p_remoteProfile.LastSyncRevisionNumber) {
-            return ConflictStatus.RemoteAhead;
-		}
-		
 		if (p_localProfile.LastSyncRevisionNumber == p_remoteProfile.RevisionNumber) {
             return ConflictStatus.LocalAhead;
+		}
+		
+		if (p_localProfile.LastSyncRevisionNumber == p_remoteProfile.LastSyncRevisionNumber) {
+            return ConflictStatus.RemoteAhead;
 		}
 		
 		return ConflictStatus.Conflicted;

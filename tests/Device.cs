@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// A new device for each test: an empty scene, its own PlayerPrefs file and cloud save folder.
+/// </summary>
+static class Device {
+    public static string Folder;
+
+    public static void New() {
+        PlayerLoop.UnloadScene();
+        Folder = Directory.CreateTempSubdirectory("game-test").FullName;
+        UseLocalStore("prefs.json");
+        Environment.SetEnvironmentVariable("PLAYGAMES_SAVE_DIR", Path.Combine(Folder, "cloud"));
+    }
+
+    public static void UseLocalStore(string p_file) {
+        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Folder, p_file));
+    }
+
+    public static UserProfile Local() {
+        return new PlayerPrefsPersistenceProvider().Load(null);
+    }
+
+    public static UserProfile Cloud() {
+        UserProfile loaded = null;
+        ((IUserProfilePersistenceProvider)new GooglePlayPersistenceProvider()).Load(p_profile => loaded = p_profile);
+        return loaded;
+    }
+}
