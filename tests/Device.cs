@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using GooglePlayGames;
 using UnityEngine;
 
 /// <summary>
@@ -10,6 +11,7 @@ static class Device {
 
     public static void New() {
         PlayerLoop.UnloadScene();
+        PlayGamesPlatform.Instance.UnlockedAchievements.Clear();
         Folder = Directory.CreateTempSubdirectory("game-test").FullName;
         UseLocalStore("prefs.json");
         Environment.SetEnvironmentVariable("PLAYGAMES_SAVE_DIR", Path.Combine(Folder, "cloud"));

@@ -1,7 +1,9 @@
 // Stand-in for Google Play Games (GooglePlayGames), the cloud service for saved games and
 // achievements. Not the service: each named save is a file in one folder (PLAYGAMES_SAVE_DIR names
-// it, else PlayGamesSaves beside the program), and every answer comes at once.
+// it, else PlayGamesSaves beside the program), achievements are kept in memory, and every answer
+// comes at once.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
@@ -71,6 +73,14 @@ namespace GooglePlayGames {
         public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
 
         public ISavedGameClient SavedGame { get; } = new FileSavedGameClient();
+
+        /// <summary>The achievements reported unlocked.</summary>
+        public HashSet<string> UnlockedAchievements { get; } = new HashSet<string>();
+
+        public void UnlockAchievement(string p_achievementId, Action<bool> p_callback) {
+            UnlockedAchievements.Add(p_achievementId);
+            p_callback(true);
+        }
     }
 
     /// <summary>
