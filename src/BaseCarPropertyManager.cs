@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using com.branevia.retroracers.model.item.game.car;
 
 /// <summary>
 /// Works out a car's driving values as base data plus a per-UpgradeType bonus added on top.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using com.branevia.platform;
 using com.branevia.retroracers.model.item.game.city;
 using com.branevia.retroracers.model.item.game.cup;
@@ -97,18 +96,13 @@ public class ProgressionTests {
         Assert.Equal(new[] { true, false }, Device.Local().Races.Take(2).Select(p_race => p_race.HasProScore));
     }
 
-    public static void Set(object p_target, string p_field, object p_value) {
-        p_target.GetType().GetField(p_field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p_target, p_value);
-    }
-
     private static UpgradeManager StartUpgradeManager(bool p_debug, BoolableStrings p_debugUpgrades) {
         GameObject gameObject = new GameObject("Upgrades");
         gameObject.SetActive(false);
         UpgradeManager manager = gameObject.AddComponent<UpgradeManager>();
-        Set(manager, "m_activateDebugUpgrades", p_debug);
-        Set(manager, "m_debugUpgrades", p_debugUpgrades);
-        Set(manager, "m_firstUpgrades", new List<string> { "engine_1", "tires_1", "tank_1", "nitro_1" });
-        Set(manager, "m_upgradeOrder", new List<string> { "engine_1", "tires_1", "tank_1", "nitro_1", "gearbox_1", "turbo_1" });
+        Scene.Set(manager, "m_activateDebugUpgrades", p_debug, "m_debugUpgrades", p_debugUpgrades,
+            "m_firstUpgrades", new List<string> { "engine_1", "tires_1", "tank_1", "nitro_1" },
+            "m_upgradeOrder", new List<string> { "engine_1", "tires_1", "tank_1", "nitro_1", "gearbox_1", "turbo_1" });
         gameObject.SetActive(true);
         PlayerLoop.RunFrame(0.02f);
         return manager;
@@ -129,8 +123,7 @@ public class ProgressionTests {
         Assert.Equal(new[] { "engine_1", "tires_1", "tank_1" }, manager.GetAvailableUpgrades().Select(p_upgrade => p_upgrade.ItemId));
 
         BoolableStrings debugUpgrades = new BoolableStrings();
-        Set(debugUpgrades, "m_values", new List<string> { "tires_1", "turbo_1" });
-        Set(debugUpgrades, "m_selected", new List<bool> { false, true });
+        Scene.Set(debugUpgrades, "m_values", new List<string> { "tires_1", "turbo_1" }, "m_selected", new List<bool> { false, true });
         Profile.Upgrades.Add(new PlayerUpgrade { BaseGameItemId = "engine_1" });
         manager = StartUpgradeManager(true, debugUpgrades);
         Assert.Equal(new[] { "turbo_1" }, manager.ActiveUpgrades);

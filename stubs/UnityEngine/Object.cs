@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine {
     public class Object {
-        public string name;
+        public string name = string.Empty;
 
         private bool m_destroyed;
 
