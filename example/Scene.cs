@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public static class Scene {
     private const float FRAME_TIME = 1f / 30f;
@@ -40,6 +41,15 @@ public static class Scene {
             "m_debugUpgrades", new BoolableStrings(),
             "m_firstUpgrades", new List<string> { "engine_1", "tires_1", "tank_1" },
             "m_upgradeOrder", new List<string> { "engine_1", "tires_1", "tank_1", "nitro_1", "gearbox_1", "turbo_1" });
+        F2PManager f2p = Application.AddComponent<F2PManager>();
+        EventTrigger unlockPopup = new GameObject("Unlock Popup Trigger").AddComponent<EventTrigger>();
+        unlockPopup.onPointerClick = () => ModalManager.AddModal(TextLocalization.Localize("unlock_game_title"), TextLocalization.Localize("unlock_game_text"), null, 2, p_button => {
+            if (p_button == 0) f2p.BuyGame();
+        });
+        Set(f2p, "m_callTrigger", unlockPopup,
+            "m_freeCups", new List<string> { "01_california" },
+            "m_freeCities", new List<string> { "01_san_francisco" },
+            "m_freeRaces", new List<string> { "01_san_francisco_1", "01_san_francisco_2" });
 
         Environment = new GameObject("Environment");
         Environment.SetActive(false);

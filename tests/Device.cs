@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using GooglePlayGames;
 using UnityEngine;
+using VoxelBusters.NativePlugins;
 
 /// <summary>
 /// A new device for each test: an empty scene, its own PlayerPrefs file and cloud save folder.
@@ -12,6 +13,8 @@ static class Device {
     public static void New() {
         PlayerLoop.UnloadScene();
         PlayGamesPlatform.Instance.UnlockedAchievements.Clear();
+        NPBinding.Billing.PaidProductIds.Clear();
+        ModalManager.Modals.Clear();
         Folder = Directory.CreateTempSubdirectory("game-test").FullName;
         UseLocalStore("prefs.json");
         Environment.SetEnvironmentVariable("PLAYGAMES_SAVE_DIR", Path.Combine(Folder, "cloud"));
