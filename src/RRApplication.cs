@@ -5,7 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// Starts the game: loads the settings and base data, loads the profile, validates the player's
-/// items, and raises onInitializationComplete once every component has started.
+/// items, starts Facebook (which logs in again a player who chose it), and raises
+/// onInitializationComplete once every component has started.
 /// </summary>
 public class RRApplication : MonoBehaviour {
     public static RRApplication Instance { get; private set; }
@@ -29,6 +30,7 @@ public class RRApplication : MonoBehaviour {
 
     private void Start() {
         PlayerItemValidator.Validate();
+        FacebookManager.Instance.Init();
         StartCoroutine(CompleteInitialization());
     }
 
