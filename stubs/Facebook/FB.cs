@@ -12,8 +12,7 @@ using UnityEngine;
 
 namespace Facebook.Unity {
     public enum HttpMethod {
-        GET,
-        POST
+        GET
     }
 
     public interface ILoginResult {
@@ -53,7 +52,7 @@ namespace Facebook.Unity {
             public Texture Texture { get; set; }
         }
 
-        private static Account s_account;
+        private static Account m_account;
 
         public static bool IsInitialized { get; private set; }
 
@@ -71,9 +70,9 @@ namespace Facebook.Unity {
 
         public static void LogInWithReadPermissions(IEnumerable<string> p_permissions, Action<ILoginResult> p_callback) {
             string path = Environment.GetEnvironmentVariable("FACEBOOK_ACCOUNT") ?? Path.Combine(AppContext.BaseDirectory, "Facebook", "facebook_account.json");
-            s_account = File.Exists(path) ? JsonMapper.ToObject<Account>(File.ReadAllText(path)) : null;
-            AccessToken.CurrentAccessToken = s_account == null ? null : new AccessToken { UserId = s_account.id, TokenString = s_account.token };
-            p_callback(new Result { Cancelled = s_account == null });
+            m_account = File.Exists(path) ? JsonMapper.ToObject<Account>(File.ReadAllText(path)) : null;
+            AccessToken.CurrentAccessToken = m_account == null ? null : new AccessToken { UserId = m_account.id, TokenString = m_account.token };
+            p_callback(new Result { Cancelled = m_account == null });
         }
 
         public static void LogOut() {
@@ -91,8 +90,8 @@ namespace Facebook.Unity {
             if (!IsLoggedIn) {
                 result.Error = "Not logged in";
             } else if (p_query.StartsWith("/me?")) {
-                List<Friend> friends = s_account.friends.Take(limit.Success ? int.Parse(limit.Groups[1].Value) : int.MaxValue).ToList();
-                result.RawResult = JsonMapper.ToJson(new { id = s_account.id, first_name = s_account.first_name, friends = new { data = friends } });
+                List<Friend> friends = m_account.friends.Take(limit.Success ? int.Parse(limit.Groups[1].Value) : int.MaxValue).ToList();
+                result.RawResult = JsonMapper.ToJson(new { id = m_account.id, first_name = m_account.first_name, friends = new { data = friends } });
             } else if (picture.Success) {
                 result.Texture = new Texture { name = picture.Groups[1].Value };
             } else {

@@ -10,15 +10,13 @@ using GooglePlayGames.BasicApi.SavedGame;
 
 namespace GooglePlayGames.BasicApi {
     public enum DataSource {
-        ReadCacheOrNetwork,
-        ReadNetworkOnly
+        ReadCacheOrNetwork
     }
 }
 
 namespace GooglePlayGames.BasicApi.SavedGame {
     public enum ConflictResolutionStrategy {
-        UseLongestPlaytime,
-        UseOriginal
+        UseLongestPlaytime
     }
 
     public enum SavedGameRequestStatus {
@@ -27,7 +25,6 @@ namespace GooglePlayGames.BasicApi.SavedGame {
     }
 
     public enum SelectUIStatus {
-        SavedGameSelected,
         UserClosedUI
     }
 

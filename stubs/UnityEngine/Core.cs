@@ -60,17 +60,17 @@ namespace UnityEngine {
     /// the file, else PlayerPrefs.json beside the program.
     /// </summary>
     public static class PlayerPrefs {
-        private static string s_path;
-        private static Dictionary<string, string> s_values;
+        private static string m_path;
+        private static Dictionary<string, string> m_values;
 
         private static Dictionary<string, string> Values {
             get {
                 string path = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH") ?? Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
-                if (path != s_path) {
-                    s_path = path;
-                    s_values = File.Exists(path) ? JsonMapper.ToObject<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
+                if (path != m_path) {
+                    m_path = path;
+                    m_values = File.Exists(path) ? JsonMapper.ToObject<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
                 }
-                return s_values;
+                return m_values;
             }
         }
 
@@ -92,7 +92,7 @@ namespace UnityEngine {
         }
 
         public static void Save() {
-            File.WriteAllText(s_path, JsonMapper.ToJson(Values));
+            File.WriteAllText(m_path, JsonMapper.ToJson(Values));
         }
     }
 

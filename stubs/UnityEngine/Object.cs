@@ -75,11 +75,7 @@ namespace UnityEngine {
 
         public GameObject(string p_name = "New Game Object") {
             name = p_name;
-            PlayerLoop.s_objects.Add(this);
-        }
-
-        public bool activeSelf {
-            get { return m_active; }
+            PlayerLoop.m_objects.Add(this);
         }
 
         /// <summary>On an active object the component wakes at once; on an inactive one, when the object is activated.</summary>
@@ -118,7 +114,7 @@ namespace UnityEngine {
             foreach (Component component in m_components.ToArray()) {
                 DestroyImmediate(component);
             }
-            PlayerLoop.s_objects.Remove(this);
+            PlayerLoop.m_objects.Remove(this);
         }
     }
 
@@ -127,38 +123,38 @@ namespace UnityEngine {
     /// first frame, then each frame Update and one step of every coroutine. The example drives it.
     /// </summary>
     public static class PlayerLoop {
-        internal static readonly List<GameObject> s_objects = new List<GameObject>();
-        private static readonly List<MonoBehaviour> s_enabled = new List<MonoBehaviour>();
-        private static readonly List<KeyValuePair<MonoBehaviour, IEnumerator>> s_routines = new List<KeyValuePair<MonoBehaviour, IEnumerator>>();
+        internal static readonly List<GameObject> m_objects = new List<GameObject>();
+        private static readonly List<MonoBehaviour> m_enabled = new List<MonoBehaviour>();
+        private static readonly List<KeyValuePair<MonoBehaviour, IEnumerator>> m_routines = new List<KeyValuePair<MonoBehaviour, IEnumerator>>();
 
         public static void RunFrame(float p_deltaTime) {
             Time.deltaTime = p_deltaTime;
-            foreach (MonoBehaviour behaviour in s_enabled.ToArray()) {
-                if (!behaviour.m_started && s_enabled.Contains(behaviour)) {
+            foreach (MonoBehaviour behaviour in m_enabled.ToArray()) {
+                if (!behaviour.m_started && m_enabled.Contains(behaviour)) {
                     behaviour.m_started = true;
                     Call(behaviour, "Start");
                 }
             }
-            foreach (MonoBehaviour behaviour in s_enabled.ToArray()) {
-                if (s_enabled.Contains(behaviour)) Call(behaviour, "Update");
+            foreach (MonoBehaviour behaviour in m_enabled.ToArray()) {
+                if (m_enabled.Contains(behaviour)) Call(behaviour, "Update");
             }
-            foreach (KeyValuePair<MonoBehaviour, IEnumerator> routine in s_routines.ToArray()) {
+            foreach (KeyValuePair<MonoBehaviour, IEnumerator> routine in m_routines.ToArray()) {
                 bool ownerGone = !ReferenceEquals(routine.Key, null) && routine.Key == null;
-                if (ownerGone || !routine.Value.MoveNext()) s_routines.Remove(routine);
+                if (ownerGone || !routine.Value.MoveNext()) m_routines.Remove(routine);
             }
         }
 
         /// <summary>Destroys every object, as loading another scene does.</summary>
         public static void UnloadScene() {
-            foreach (GameObject gameObject in s_objects.ToArray()) {
+            foreach (GameObject gameObject in m_objects.ToArray()) {
                 Object.DestroyImmediate(gameObject);
             }
-            s_routines.Clear();
+            m_routines.Clear();
         }
 
         /// <summary>Runs the action on the next frame.</summary>
         internal static void NextFrame(Action p_action) {
-            s_routines.Add(new KeyValuePair<MonoBehaviour, IEnumerator>(null, Once(p_action)));
+            m_routines.Add(new KeyValuePair<MonoBehaviour, IEnumerator>(null, Once(p_action)));
         }
 
         private static IEnumerator Once(Action p_action) {
@@ -167,7 +163,7 @@ namespace UnityEngine {
         }
 
         internal static void StartCoroutine(IEnumerator p_routine, MonoBehaviour p_owner) {
-            if (p_routine.MoveNext()) s_routines.Add(new KeyValuePair<MonoBehaviour, IEnumerator>(p_owner, p_routine));
+            if (p_routine.MoveNext()) m_routines.Add(new KeyValuePair<MonoBehaviour, IEnumerator>(p_owner, p_routine));
         }
 
         internal static void Enable(Component p_component) {
@@ -176,12 +172,12 @@ namespace UnityEngine {
                 behaviour.m_awoken = true;
                 Call(behaviour, "Awake");
             }
-            s_enabled.Add(behaviour);
+            m_enabled.Add(behaviour);
             Call(behaviour, "OnEnable");
         }
 
         internal static void Disable(Component p_component) {
-            if (p_component is MonoBehaviour behaviour && s_enabled.Remove(behaviour)) Call(behaviour, "OnDisable");
+            if (p_component is MonoBehaviour behaviour && m_enabled.Remove(behaviour)) Call(behaviour, "OnDisable");
         }
 
         internal static void Call(Component p_component, string p_message) {

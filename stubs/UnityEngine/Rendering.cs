@@ -45,13 +45,11 @@ namespace UnityEngine {
     }
 
     public enum AnimationCullingType {
-        AlwaysAnimate,
-        BasedOnRenderers
+        AlwaysAnimate
     }
 
     public enum WrapMode {
         Default,
-        Once,
         Loop
     }
 

@@ -17,7 +17,6 @@ namespace VoxelBusters.NativePlugins {
 
     public class BillingProduct {
         public string ProductIdentifier;
-        public string Name;
     }
 
     public class BillingTransaction {
