@@ -110,7 +110,8 @@ namespace com.branevia.platform {
         /// Every cup golden, and every bonus city.
         /// </summary>
         public static bool HasCompletedGame() {
-            return Cups.All(p_cup => IsCupGolden(p_cup) && (GetRaceIds(p_cup, true).Count == 0 || IsBonusCityGolden(p_cup)));
+            // A cup with no bonus city has no bonus race to win.
+            return Cups.All(p_cup => IsCupGolden(p_cup) && AllFinishedWithin(GetRaceIds(p_cup, true), 1));
         }
 
         /// <summary>
