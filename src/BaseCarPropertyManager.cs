@@ -321,8 +321,9 @@ public class EnemyCarPropertyManager : BaseCarPropertyManager {
 	}
 
 	public override float GetCurrentSpeedKPH(CarEngine p_engine) {
-		// Converts the m/s bonus back to km/h so both speed readings agree; it uses the value last
-		// stored by GetCurrentSpeed.
-		return base.GetCurrentSpeedKPH(p_engine) + m_currentRubberBandBonus / 0.2777778f;
+		// Converts the m/s bonus back to km/h and applies the driver's multiplier so both speed
+		// readings agree; it uses the value last stored by GetCurrentSpeed.
+		float l_speedMultiplier = Driver == null ? 1f : Driver.GetSpeedMultiplier();
+		return base.GetCurrentSpeedKPH(p_engine) * l_speedMultiplier + m_currentRubberBandBonus / 0.2777778f;
 	}
 }

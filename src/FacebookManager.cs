@@ -155,7 +155,7 @@ public class FacebookManager
         m_pictureCache.RetrieveUserPicture(m_playerId);
         ValidFriendListReceived = true;
 
-        if (friends != null && friends.Count > 0) { 
+        if (friends != null) { 
 			m_friendIds = new string[friends.Count];
 			m_friendNames = new Dictionary<string, string>();
 

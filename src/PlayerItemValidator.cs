@@ -258,7 +258,7 @@ public static class PlayerItemValidator
 
         for (int i = 0; i < playerRaces.Count; i++)
         {
-            tokens += playerRaces[i].TokensCollected + playerRaces[i].CoinsCollected + playerRaces[i].FuelRemaining;
+            tokens += playerRaces[i].TokensCollected;
         }
 
         return tokens;

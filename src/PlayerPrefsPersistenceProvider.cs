@@ -24,7 +24,10 @@ public class PlayerPrefsPersistenceProvider : IUserProfilePersistenceProvider {
 				Debug.LogError("PlayerPrefsPersistenceProvider::Load() Couldn't load a saved UserProfile in PlayerPerfs. Creating a new one instead.");
 				profile = new UserProfile();
 			} else {
-				profile = JsonMapper.ToObject<UserProfile>(serializedData);
+				try {
+					profile = JsonMapper.ToObject<UserProfile>(serializedData);
+				} catch (JsonException) {
+				}
 				
 				if (profile == null) {
 					Debug.LogError("PlayerPrefsPersistenceProvider::Load() Couldn't convert UserProfile from Json. Creating a new one instead.");

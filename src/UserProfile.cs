@@ -248,7 +248,7 @@ public class UserProfile
     {
         UserProfile profile = null;
 
-        IFormatter formatter = new BinaryFormatter();
+        IFormatter formatter = new BinaryFormatter { Binder = new ProfileBinder() };
 
         using (MemoryStream stream = new MemoryStream(p_data))
         {
@@ -330,15 +330,15 @@ public class UserProfile
 
             HasPlayedTutorial = p_localProfile.HasPlayedTutorial || p_remoteProfile.HasPlayedTutorial,
 
-            MusicOn = p_localProfile.MusicOn || p_remoteProfile.MusicOn,
+            MusicOn = p_localProfile.MusicOn,
 
-            SFXOn = p_localProfile.SFXOn || p_remoteProfile.SFXOn,
+            SFXOn = p_localProfile.SFXOn,
 
-            SpeechOn = p_localProfile.SpeechOn || p_remoteProfile.SpeechOn,
+            SpeechOn = p_localProfile.SpeechOn,
 
-            ClassicTuneOn = p_localProfile.ClassicTuneOn || p_remoteProfile.ClassicTuneOn,
+            ClassicTuneOn = p_localProfile.ClassicTuneOn,
 
-            PixelCameraOn = p_localProfile.PixelCameraOn || p_remoteProfile.PixelCameraOn,
+            PixelCameraOn = p_localProfile.PixelCameraOn,
 
             UnlockedFullGame = p_localProfile.UnlockedFullGame || p_remoteProfile.UnlockedFullGame,
 
@@ -348,6 +348,29 @@ public class UserProfile
 
             FinalCarUnlockable = ProfileUnlockable.Merge(p_localProfile.FinalCarUnlockable, p_remoteProfile.FinalCarUnlockable)
         };
+    }
+
+    /// <summary>
+    /// Lets the formatter build only the types that a profile holds, so saved bytes can make no other object.
+    /// </summary>
+    private sealed class ProfileBinder : SerializationBinder
+    {
+        private static readonly Type[] m_profileTypes = {
+            typeof(UserProfile), typeof(ProfileTelemetryData), typeof(ProfileUnlockable), typeof(List<string>),
+            typeof(PlayerCity), typeof(PlayerRace), typeof(PlayerCup), typeof(PlayerUpgrade), typeof(PlayerCarModel),
+            typeof(List<PlayerCity>), typeof(List<PlayerRace>), typeof(List<PlayerCup>), typeof(List<PlayerUpgrade>), typeof(List<PlayerCarModel>),
+            typeof(SpeedConverterUtils.SpeedUnity), typeof(EInputType), typeof(TutorialSteps)
+        };
+
+        public override Type BindToType(string p_assemblyName, string p_typeName)
+        {
+            // Names only this game's assembly and mscorlib, under which the formatter writes List, so no other assembly is loaded.
+            Type type = Type.GetType(p_typeName + ", " + p_assemblyName, p_name => p_name.Name == "mscorlib" ? typeof(List<>).Assembly
+                : p_name.Name == typeof(UserProfile).Assembly.GetName().Name ? typeof(UserProfile).Assembly : null, null);
+            if (Array.IndexOf(m_profileTypes, type) < 0)
+                throw new SerializationException("[UserProfile] A profile holds no " + p_typeName);
+            return type;
+        }
     }
 
     private static List<T> MergeLists<T>(List<T> p_listA, List<T> p_listB)

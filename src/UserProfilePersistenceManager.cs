@@ -1,9 +1,11 @@
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 /// <summary>
 /// Coordinates the local and remote providers and merges profiles by revision numbers. One callback
-/// list and one cache exist per direction, so overlapping saves or loads share them.
+/// list and one cache exist per direction: overlapping loads share them, and a save waits for the
+/// one before it to be dispatched.
 /// </summary>
 public class UserProfilePersistenceManager {
 
@@ -12,6 +14,8 @@ public class UserProfilePersistenceManager {
 
 	private ProfileCache m_loadCache;
 	private ProfileCache m_saveCache;
+	private bool m_saving;
+	private readonly Queue<Action> m_pendingSaves = new Queue<Action>();
 
     private event Action<UserProfile> m_onProfileLoaded;
     private event Action<UserProfile> m_onProfileSaved;
@@ -41,7 +45,13 @@ public class UserProfilePersistenceManager {
 
 	#region Save profile
     public void SaveProfile(UserProfile p_profile, Action<UserProfile> p_profileStoredCallback) {
-        // Callbacks build up until DispatchProfileSaved calls them all once and clears them.
+        // The cache holds one save at a time, so each waits until DispatchProfileSaved has called
+        // the callback of the one before it.
+        if (m_saving) {
+            m_pendingSaves.Enqueue(() => SaveProfile(p_profile, p_profileStoredCallback));
+            return;
+        }
+        m_saving = true;
         m_onProfileSaved += p_profileStoredCallback;
 
         UserProfile newProfile = new UserProfile(p_profile);
@@ -132,6 +142,9 @@ public class UserProfilePersistenceManager {
         // Clearing listeners and cache ends the cycle, so the next save starts clean.
         m_onProfileSaved = null;
         m_saveCache.Clear();
+        m_saving = false;
+        if (m_pendingSaves.Count > 0)
+            m_pendingSaves.Dequeue()();
     }
     #endregion
 
@@ -219,10 +232,9 @@ public class UserProfilePersistenceManager {
                 UpdateLocalProfile(m_loadCache.WorkingProfile, p_remoteProfile, DispatchProfileLoaded);
             } else {
                 Debug.Log("[UserProfilePersistenceManager] Updated remote profile received, but cached local profile is missing. Caching remote profile and loading local profile again.");
-                m_localProvider.Load(LPOnLocalProfileLoadedForUpdate);
-                // Stored for LPOnLocalProfileLoadedForUpdate, which expects it once the local load
-                // finishes.
+                // Stored for LPOnLocalProfileLoadedForUpdate before the load, which may answer at once.
                 m_loadCache.RemoteProfile = p_remoteProfile;
+                m_localProvider.Load(LPOnLocalProfileLoadedForUpdate);
             }
         } else {
             Debug.Log("[UserProfilePersistenceManager] Error: updated remote profile returned null. Dispatching cached loaded profile.");

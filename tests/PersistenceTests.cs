@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -11,6 +12,8 @@ public class PersistenceTests {
         Assert.NotNull(Device.Cloud());
 
         PlayerPrefs.SetString("user_profile", "");
+        Assert.Empty(UserProfilePersistence.Load().UserProfile.Races);
+        PlayerPrefs.SetString("user_profile", "{\"RevisionNumber\":");
         Assert.Empty(UserProfilePersistence.Load().UserProfile.Races);
     }
 
@@ -61,5 +64,39 @@ public class PersistenceTests {
         persistence.SetNumberOfTokens(8);
         Assert.Equal(8, persistence.UserProfile.NumberOfTokens);
         Assert.Equal(8, Device.Local().NumberOfTokens);
+    }
+
+    /// <summary>
+    /// A cloud store that answers only when the test runs its pending calls, as a real network does.
+    /// </summary>
+    private class LaterCloud : IUserProfilePersistenceProvider {
+        public readonly Queue<Action> Pending = new Queue<Action>();
+        private UserProfile m_stored = new UserProfile();
+
+        public UserProfile Load(Action<UserProfile> p_callback) {
+            Pending.Enqueue(() => p_callback(m_stored));
+            return null;
+        }
+
+        public void Save(UserProfile p_profile, Action<UserProfile> p_callback) {
+            Pending.Enqueue(() => p_callback(m_stored = new UserProfile(p_profile) { LastSyncRevisionNumber = p_profile.RevisionNumber }));
+        }
+
+        public void ResetData() {
+        }
+    }
+
+    [Fact]
+    public void SaveStartedBeforeTheLastOneAnswersWaitsForIt() {
+        Device.New();
+        LaterCloud cloud = new LaterCloud();
+        UserProfilePersistenceManager manager = new UserProfilePersistenceManager(new PlayerPrefsPersistenceProvider(), cloud);
+        UserProfile first = null, second = null;
+        manager.SaveProfile(new UserProfile { NumberOfTokens = 1 }, p_profile => first = p_profile);
+        manager.SaveProfile(new UserProfile { NumberOfTokens = 2 }, p_profile => second = p_profile);
+        while (cloud.Pending.Count > 0) cloud.Pending.Dequeue()();
+
+        Assert.Equal(new[] { 1, 2 }, new[] { first.NumberOfTokens, second.NumberOfTokens });
+        Assert.Equal(2, Device.Local().NumberOfTokens);
     }
 }

@@ -49,7 +49,7 @@ public class ProgressionTests {
         Assert.False(Has("01_san_francisco_2") || Has("01_los_angeles"));
 
         Play(new[] { "01_san_francisco_1" }, 6);
-        Assert.Equal(15, Device.Local().NumberOfTokens);
+        Assert.Equal(5, Device.Local().NumberOfTokens);
         Assert.True(Has("01_los_angeles_1"));
         Assert.False(Has("01_san_francisco_2") || Has("01_los_angeles_2") || Has("01_death_valley"));
 

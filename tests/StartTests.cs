@@ -62,7 +62,7 @@ public class StartTests {
             enemy.GetCurrentSpeed(engine);
         }
         Assert.Equal(27, enemy.GetCurrentSpeed(engine), 2);
-        Assert.Equal(90, enemy.GetCurrentSpeedKPH(engine), 1);
+        Assert.Equal(27 * 3.6f, enemy.GetCurrentSpeedKPH(engine), 1);
     }
 
     [Fact]
