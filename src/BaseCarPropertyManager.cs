@@ -189,9 +189,9 @@ public class BaseCarPropertyManager : ICarPropertyManager {
 
 		// Below SpeedThreshold the turning curve is sampled at speed over threshold; above it at
 		// 1. With threshold 50 and speed 25 the sample point is 0.5.
-		float p_speedPercent = (p_engine.CurrentSpeedKPH > BaseCarData.SpeedThreshold) ? 1 : (p_engine.CurrentSpeedKPH / BaseCarData.SpeedThreshold);
+		float l_speedPercent = (p_engine.CurrentSpeedKPH > BaseCarData.SpeedThreshold) ? 1 : (p_engine.CurrentSpeedKPH / BaseCarData.SpeedThreshold);
 		return (BaseCarData.TurningStrength + GetUpgradeValue(UpgradeType.Steering)) *
-			BaseCarData.TurningCurve.Evaluate(p_speedPercent);
+			BaseCarData.TurningCurve.Evaluate(l_speedPercent);
 	}
 
 	public float GetCarZeroToMax() {

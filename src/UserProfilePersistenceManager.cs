@@ -83,9 +83,9 @@ public class UserProfilePersistenceManager {
 
     private void SPOnRemoteProfileLoaded(UserProfile p_remoteProfile) {
         if (p_remoteProfile != null) {
-            ConflictStatus m_conflictStatus = GetConflictStatus(m_saveCache.LocalProfile, p_remoteProfile);
+            ConflictStatus l_conflictStatus = GetConflictStatus(m_saveCache.LocalProfile, p_remoteProfile);
 
-            switch (m_conflictStatus) {
+            switch (l_conflictStatus) {
                 case ConflictStatus.LocalAhead: {
                     m_remoteProvider.Save(m_saveCache.LocalProfile, SPOnRemoteProfileSaved);
                 } break;
@@ -105,7 +105,7 @@ public class UserProfilePersistenceManager {
                 } break;
 
                 default: {
-                    Debug.Log("[UserProfilePersistenceManager] Unexpected conflict status " + m_conflictStatus + ". Not updating remote profile.");
+                    Debug.Log("[UserProfilePersistenceManager] Unexpected conflict status " + l_conflictStatus + ". Not updating remote profile.");
                     // RemoteAhead ends here: the remote copy is left unchanged and the local
                     // profile is reported as saved.
                     DispatchProfileSaved(m_saveCache.LocalProfile);
