@@ -18,7 +18,7 @@ public class BaseCarPropertyManager : ICarPropertyManager {
 
 	private DriftFrictionData m_driftFrictionData;
 
-	private List<float> _currentBonuses;
+	private List<float> m_currentBonuses;
 
     private CarModel m_carModel;
 
@@ -85,16 +85,16 @@ public class BaseCarPropertyManager : ICarPropertyManager {
 		}
 	}
 
-	private List<float> m_currentBonuses {
+	private List<float> CurrentBonuses {
 		get {
 			// Lazily fills a zero bonus for every UpgradeType, so reads before SetUpgradeValues
 			// add nothing.
-			if (_currentBonuses == null)
+			if (m_currentBonuses == null)
 				Startup();
-			return _currentBonuses;
+			return m_currentBonuses;
 		}
 		set {
-			_currentBonuses = value;
+			m_currentBonuses = value;
 		}
 	}
 
@@ -131,21 +131,21 @@ public class BaseCarPropertyManager : ICarPropertyManager {
     private void Startup() {
 		// Capacity is the UpgradeType count, and the loop below adds one zero per type, so every
 		// cast enum value indexes a slot.
-		_currentBonuses = new List<float>(Enum.GetValues(typeof(UpgradeType)).Length);
+		m_currentBonuses = new List<float>(Enum.GetValues(typeof(UpgradeType)).Length);
 
-		for (int i = 0; i < _currentBonuses.Capacity; i++) {
-			_currentBonuses.Add(0);
+		for (int i = 0; i < m_currentBonuses.Capacity; i++) {
+			m_currentBonuses.Add(0);
 		}
 	}
 
 	public void SetUpgradeValues(List<float> p_values) {
 		// The list is kept by reference and indexed by (int)UpgradeType, so it must hold at least
 		// one entry per type.
-		_currentBonuses = p_values;
+		m_currentBonuses = p_values;
 	}
 
 	public float GetUpgradeValue(UpgradeType p_type) {
-		return m_currentBonuses[(int)p_type];
+		return CurrentBonuses[(int)p_type];
 	}
 
 	#region Methods to Get Car Values
